@@ -267,6 +267,72 @@ namespace Xamarin.VisualStudio.Build
 			// exactly.
 			return process?.ProcessName == "devenv";
 		}
+
+		/// <summary>
+		/// The process that started this one, read from /proc on Linux and from the native process
+		/// information on Windows; null when there is none or it has exited.
+		/// </summary>
+		internal static Process GetParentProcess(this Process process)
+		{
+			try {
+				int parentId;
+				if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows)) {
+					var info = new ProcessBasicInformation();
+					if (NtQueryInformationProcess(process.Handle, 0, ref info, Marshal.SizeOf(info), out _) != 0)
+						return null;
+					parentId = info.InheritedFromUniqueProcessId.ToInt32();
+				} else {
+					// The command name in field 2 may hold spaces, so the fields after its ')' are read.
+					var stat = File.ReadAllText($"/proc/{process.Id}/stat");
+					parentId = int.Parse(stat.Substring(stat.LastIndexOf(')') + 2).Split(' ')[1]);
+				}
+				return parentId == 0 ? null : Process.GetProcessById(parentId);
+			} catch (Exception) {
+				return null;
+			}
+		}
+
+		[StructLayout(LayoutKind.Sequential)]
+		struct ProcessBasicInformation
+		{
+			internal IntPtr ExitStatus;
+			internal IntPtr PebBaseAddress;
+			internal IntPtr AffinityMask;
+			internal IntPtr BasePriority;
+			internal IntPtr UniqueProcessId;
+			internal IntPtr InheritedFromUniqueProcessId;
+		}
+
+		[DllImport("ntdll.dll")]
+		static extern int NtQueryInformationProcess(IntPtr processHandle, int processInformationClass, ref ProcessBasicInformation processInformation, int processInformationLength, out int returnLength);
+	}
+
+	public static class ExceptionExtensions
+	{
+		/// <summary>
+		/// Unwraps an AggregateException holding one exception and a TargetInvocationException, again
+		/// and again, down to the exception that really failed.
+		/// </summary>
+		public static Exception Normalize(this Exception exception)
+		{
+			if (exception is AggregateException aggregate && aggregate.InnerExceptions.Count == 1)
+				return aggregate.InnerExceptions[0].Normalize();
+			if (exception is System.Reflection.TargetInvocationException && exception.InnerException != null)
+				return exception.InnerException.Normalize();
+			return exception;
+		}
+	}
+
+	static class StringExtensions
+	{
+		internal static System.Security.SecureString ToSecureString(this string value)
+		{
+			var secure = new System.Security.SecureString();
+			foreach (var character in value)
+				secure.AppendChar(character);
+			secure.MakeReadOnly();
+			return secure;
+		}
 	}
 
 	public static class TaskLoggingHelperExtensions
