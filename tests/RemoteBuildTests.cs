@@ -122,6 +122,13 @@ namespace BuildTooling.Tests
             Assert.True(verify.Execute());
             Assert.True(verify.IsValidSignature);
             Assert.False(File.Exists(Path.Combine(signatureDir, "remote-signature")));
+
+            // The download of the host's copy fails: the output is no longer taken as valid.
+            Directory.CreateDirectory(Path.Combine(signatureDir, "remote-signature"));
+            verify = new VerifyBuildSignature { BuildEngine = engine, SessionId = "s1", SignatureDirectory = signatureDir };
+            Assert.True(verify.Execute());
+            Assert.False(verify.IsValidSignature);
+            Assert.Single(engine.Warnings);
         }
 
         [Theory]

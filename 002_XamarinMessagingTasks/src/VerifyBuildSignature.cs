@@ -83,7 +83,8 @@ namespace Xamarin.Messaging.Tasks
             catch (Exception ex)
             {
                 // Any failure, such as a dropped connection during the download, is only a
-                // warning, and IsValidSignature keeps the value it had at that moment.
+                // warning, and IsValidSignature turns false, so the build runs in full.
+                IsValidSignature = false;
                 Log.LogWarning
                 (
                     Xamarin.Messaging.Tasks.Properties.Resources.VerifyBuildSignature_Error, 
