@@ -44,8 +44,8 @@ namespace Xamarin.VisualStudio.Build
         {
             this.connection = connection;
             // Ties this client's lifetime to the connection: once the connection disconnects, the
-            // client is disposed and rejects further calls.
-            this.connection.Disconnected += (sender, e) => Dispose();
+            // client is disposed and rejects further calls. Dispose unsubscribes it again.
+            this.connection.Disconnected += OnDisconnected;
 
             SessionId = sessionId;
 
@@ -303,12 +303,15 @@ namespace Xamarin.VisualStudio.Build
 
             if (disposing)
             {
+                connection.Disconnected -= OnDisconnected;
                 agentMonitor.Dispose();
                 agentMonitor = null;
 
                 disposed = true;
             }
         }
+
+        void OnDisconnected(object sender, EventArgs e) => Dispose();
 
         void CheckDisposed()
         {

@@ -303,7 +303,7 @@ namespace Xamarin.VisualStudio.Build
             if (!buildClients.TryGetValue(sessionId, out client))
             {
                 client = new BuildClient(this, messagingService, sessionId);
-                buildClients.TryAdd(sessionId, client);
+                client = buildClients.GetOrAdd(sessionId, client);
             }
 
             return client;

@@ -233,7 +233,7 @@ namespace Xamarin.VisualStudio.Build
 
 			int IEqualityComparer<ITaskItem>.GetHashCode (ITaskItem obj)
 			{
-				return obj.ItemSpec.GetHashCode ();
+				return StringComparer.OrdinalIgnoreCase.GetHashCode (obj.ItemSpec);
 			}
 		}
 

@@ -7,6 +7,7 @@
  * the handle is null or invalid.
  */
 using System;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -60,10 +61,10 @@ namespace Xamarin.VisualStudio.Build
 
 		public bool Exists()
 		{
-			// Existence means a valid handle could be opened for read-write with the directory
-			// flag passed as the attributes.
-			var handle = Win32.OpenHandle(FullName, FileAccess.ReadWrite, FileAttributes.Directory);
-			return handle != null && !handle.IsInvalid;
+			// Existence means a valid handle could be opened for read-write; a directory opens only
+			// with the backup-semantics flag. The handle is closed again at once.
+			using (var handle = Win32.OpenHandle(FullName, FileAccess.ReadWrite, Win32.BackupSemantics))
+				return handle != null && !handle.IsInvalid;
 		}
 
 		public void Create()
@@ -80,7 +81,8 @@ namespace Xamarin.VisualStudio.Build
 				Parent.Create();
 			}
 
-			Win32.CreateDirectory(FullName, IntPtr.Zero);
+			if (!Win32.CreateDirectory(FullName, IntPtr.Zero))
+				throw new Win32Exception();
 		}
 	}
 
@@ -126,10 +128,12 @@ namespace Xamarin.VisualStudio.Build
 			{
 				// A path that cannot be opened for reading reports a length of zero rather than
 				// throwing.
-				var fs = Win32.OpenStream(FullName, FileAccess.Read);
-				if (fs != null)
+				using (var fs = Win32.OpenStream(FullName, FileAccess.Read))
 				{
-					return fs.Length;
+					if (fs != null)
+					{
+						return fs.Length;
+					}
 				}
 				return 0;
 			}
@@ -142,8 +146,8 @@ namespace Xamarin.VisualStudio.Build
 		{
 			// Existence means the file can be opened for reading, so a file that exists but cannot
 			// be opened reports false.
-			var fs = Win32.OpenStream(FullName, FileAccess.Read);
-			return fs != null;
+			using (var fs = Win32.OpenStream(FullName, FileAccess.Read))
+				return fs != null;
 		}
 
 		/// <summary>
@@ -166,7 +170,7 @@ namespace Xamarin.VisualStudio.Build
 						// A null stream means CreateFile failed. It is reported as a missing
 						// directory, and the handler below rethrows it, while any other exception
 						// turns into false.
-						throw new DirectoryNotFoundException(string.Format(Resources.IFileInfo_CreateError_DirectoryNotFound, FullName));
+						throw new DirectoryNotFoundException(string.Format(Resources.IFileInfo_CreateError_DirectoryNotFound, FullName, Directory.FullName));
 					}
 
 					var bytes = System.Text.Encoding.UTF8.GetBytes(content ?? string.Empty);
@@ -204,10 +208,10 @@ namespace Xamarin.VisualStudio.Build
 			{
 				// OpenOrCreate first tries to open an existing file and falls back to creating one
 				// only when that handle is null or invalid.
-				handle = Win32.OpenHandle(FullName, FileAccess.Write, FileAttributes.Normal);
+				handle = Win32.OpenHandle(FullName, access, FileAttributes.Normal);
 				if (handle == null || handle.IsInvalid)
 				{
-					handle = Win32.CreateHandle(FullName, FileAccess.Write, FileAttributes.Normal);
+					handle = Win32.CreateHandle(FullName, access, FileAttributes.Normal);
 				}
 			}
 
@@ -235,16 +239,25 @@ namespace Xamarin.VisualStudio.Build
 
 		public IFileInfo CopyTo(IFileInfo destFile, bool overwrite)
 		{
+			if (!overwrite && destFile.Exists())
+			{
+				throw new IOException($"The file '{destFile.FullName}' already exists.");
+			}
+
 			byte[] data;
 			// The whole source is read into one byte array before the destination is opened.
 			using (var inputStream = Win32.OpenStream(FullName, FileAccess.Read))
 			{
+				if (inputStream == null)
+				{
+					throw new FileNotFoundException(null, FullName);
+				}
 				data = new byte[inputStream.Length];
 				inputStream?.Read(data, 0, data.Length);
 			}
 
-			// FileMode.Create makes the destination's Open create the file or replace one that
-			// already exists.
+			// FileMode.Create makes the destination's Open create the file, or replace one that
+			// already exists when overwrite is set.
 			using (var outputStream = destFile.Open(FileMode.Create, FileAccess.Write))
 			{
 				outputStream?.Write(data, 0, data.Length);
@@ -426,7 +439,7 @@ namespace Xamarin.VisualStudio.Build
 			// failed write returns false.
 			if (!Directory.Exists())
 			{
-				throw new DirectoryNotFoundException(string.Format(Resources.IFileInfo_CreateError_DirectoryNotFound, FullName));
+				throw new DirectoryNotFoundException(string.Format(Resources.IFileInfo_CreateError_DirectoryNotFound, FullName, Directory.FullName));
 			}
 
 			try
@@ -469,6 +482,9 @@ namespace Xamarin.VisualStudio.Build
 
 	static class Win32
 	{
+		/// <summary>FILE_FLAG_BACKUP_SEMANTICS, which CreateFile needs to open a directory.</summary>
+		internal const FileAttributes BackupSemantics = (FileAttributes)0x02000000;
+
 		[DllImport("kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
 		internal static extern bool CreateDirectory(string lpPathName, IntPtr lpSecurityAttributes);
 
