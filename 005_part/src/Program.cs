@@ -105,11 +105,11 @@ class Program
                     try
                     { //backup file if it haven't one.
                         // Overwrite is false, so an existing .bak is kept and still holds the
-                        // first content seen; when the copy fails, the exception is swallowed and
-                        // processing continues.
+                        // first content seen; only that failure is swallowed, any other stops the
+                        // program before the file is rewritten.
                         File.Copy(file, file + ".bak", false);
                     }
-                    catch { }
+                    catch when (File.Exists(file + ".bak")) { }
 
 
                     // XmlResolver is null, so a DTD is parsed but no external resource is fetched;
