@@ -83,12 +83,10 @@ namespace Xamarin.VisualStudio.Build
                 TaskName = task
             };
 
-            var task2 = MessagingService.MessagingClient.PostAsync<ExecuteTaskMessage, ExecuteTaskResult>(
-                message, agentMonitor.CancellationToken);
-
             // Blocks the calling thread until the agent replies; a failure surfaces as an
             // AggregateException from Result.
-            return task2.Result;
+            return MessagingService.MessagingClient.PostAsync<ExecuteTaskMessage, ExecuteTaskResult>(
+                message, agentMonitor.CancellationToken).Result;
         }
 
         /// <summary>

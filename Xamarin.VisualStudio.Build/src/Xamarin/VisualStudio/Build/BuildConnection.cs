@@ -315,8 +315,7 @@ namespace Xamarin.VisualStudio.Build
         /// </summary>
         public void RemoveBuildClient(string sessionId)
         {
-            BuildClient client = null;
-            buildClients.TryRemove(sessionId, out client);
+            buildClients.TryRemove(sessionId, out _);
         }
 
         public async Task DisconnectAsync()

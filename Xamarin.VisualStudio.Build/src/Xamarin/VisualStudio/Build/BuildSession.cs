@@ -27,8 +27,7 @@ namespace Xamarin.VisualStudio.Build
         {
             var connection = BuildConnection.GetCurrentConnection();
 
-            if (connection != null &&
-                connection?.IsActive == true)
+            if (connection?.IsActive == true)
             {
                 connection.StopBuildAgent();
                 connection.DisconnectAsync().Wait();

@@ -10,7 +10,7 @@ namespace Xamarin.VisualStudio.Build
     {
         public static IDirectoryInfo Get(string path)
         {
-            if(path.Length >= 248)
+            if(path.Length >= FileInfo.MaxPathLength)
                 return new LongDirectoryInfo(path);
             else
                 return new DirectoryInfoFacade(path);

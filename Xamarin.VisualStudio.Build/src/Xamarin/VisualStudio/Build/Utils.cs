@@ -370,9 +370,7 @@ namespace Xamarin.VisualStudio.Build
 		/// </summary>
 		public static IFileInfo Get(string path, bool enforceLongPathsSupport = false)
 		{
-			// The non-short-circuit | evaluates both operands. This gives the same result as ||
-			// here.
-			if (path.Length >= MaxPathLength | enforceLongPathsSupport)
+			if (path.Length >= MaxPathLength || enforceLongPathsSupport)
 			{
 				return new LongFileInfo(path);
 			}
