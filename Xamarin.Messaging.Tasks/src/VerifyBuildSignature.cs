@@ -87,7 +87,7 @@ namespace Xamarin.Messaging.Tasks
                 IsValidSignature = false;
                 Log.LogWarning
                 (
-                    Xamarin.Messaging.Tasks.Properties.Resources.VerifyBuildSignature_Error, 
+                    Resources.VerifyBuildSignature_Error, 
                     ex.Message
                 );
                 return true; // Continue... exception here is not critical, it should not break the entire build, we'll just do a full build

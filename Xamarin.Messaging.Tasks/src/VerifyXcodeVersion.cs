@@ -26,14 +26,14 @@ namespace Xamarin.Messaging.Tasks
 		{
 			try
 			{
-				var connection = GetBuildClient();
+				var buildClient = GetBuildClient();
 				// A missing client, a dropped link or a non-SSH agent leaves nothing to check, so
 				// the task succeeds without logging.
-				if (connection == null)
+				if (buildClient == null)
 					 return true;
-				if (!connection.IsConnected)
+				if (!buildClient.IsConnected)
 					 return true;
-				var messagingService = connection.MessagingService;
+				var messagingService = buildClient.MessagingService;
 				var agentStatus = messagingService.GetAgentStatus(IdbAgentInfo.Instance);
 				if (agentStatus != AgentStatus.RemoteSsh)
 					 return true;
