@@ -19,7 +19,7 @@ class Program
 
         //default parameters.
         string filenamepassed = "";
-        string newpos = "", posParented = "";
+        string newpos = "";
         string posElement = "";
         string posParentElement = "";
         List<string> files = new List<string>();
@@ -127,8 +127,7 @@ class Program
                         // lastpos stays null until the first matching element is met, which marks
                         // that element as the start.
                         myPoint3D lastpos = null; //previous read position
-                        myPoint3D actpos = null; //new position
-                        actpos = new myPoint3D(newpos); //position from arguments.
+                        myPoint3D actpos = new myPoint3D(newpos); //new position, from arguments.
 
                         foreach (XElement element in doc.Root.Descendants()) //search all elements 
                         {
@@ -229,10 +228,9 @@ public class myPoint3D{
         this.z = z;
     }
     public myPoint3D(string myString){ //constructs myPoint3D from string
-        string s = myString;
         // Splits on single spaces only; fewer than three parts throws IndexOutOfRangeException,
         // and any parts after the third are ignored.
-        string [] parts = s.Split(' ');
+        string [] parts = myString.Split(' ');
         x = XmlConvert.ToDouble(parts[0]);
         y = XmlConvert.ToDouble(parts[1]);
         z = XmlConvert.ToDouble(parts[2]);
